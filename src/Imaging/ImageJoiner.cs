@@ -33,7 +33,7 @@ public static class ImageJoiner
         var layout = JoinLayoutCalculator.Calculate(sizes, fit, gap);
         // Rejects a layout the output format cannot hold before the canvas is allocated.
         var check = format.CheckSize(layout);
-        if (check != SizeCheck.Fits)
+        if (check != SizeCheck.Ok)
             throw new JoinTooLargeException(check, format, layout);
         var requests = new List<ImageRequest>();
         requests.AddRange(layout.Placements.Select(placement => new ImageRequest(

@@ -190,5 +190,5 @@ public static class ImageLoader
     private static bool HidesOrientationFromHeader(MagickFormat format) => format == MagickFormat.Heif;
 
     private static bool IsTurnedSideways(OrientationType orientation) =>
-        orientation is OrientationType.RightTop or OrientationType.RightBottom or OrientationType.LeftTop or OrientationType.LeftBotom;
+        orientation is OrientationType.RightTop or OrientationType.RightBottom or OrientationType.LeftTop or OrientationType.LeftBottom;
 }
