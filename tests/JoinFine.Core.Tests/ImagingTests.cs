@@ -39,11 +39,11 @@ public class ImagingTests
             image.Orientation = OrientationType.RightTop;
             image.Write(turned);
         }
-        string[] paths = [folder.Image("a.jpg", 30, 20), folder.Image("b.png", 10, 40), turned, folder.Text("c.png")];
+        string[] paths = [folder.Image("a.jpg", 30, 20), folder.Image("b.png", 10, 40), turned, folder.Text("c.png"), folder.File("gone.png")];
 
         var sizes = ImageLoader.ReadSizes(paths, 2);
 
-        Assert.Equal([new PixelSize(30, 20), new PixelSize(10, 40), new PixelSize(20, 30), null], sizes);
+        Assert.Equal([new PixelSize(30, 20), new PixelSize(10, 40), new PixelSize(20, 30), null, null], sizes);
         Assert.False(ImageLoader.TryReadSize(paths[3], out _));
         Assert.True(ImageLoader.TryReadSize(turned, out var size));
         Assert.Equal(new PixelSize(20, 30), size);

@@ -20,11 +20,13 @@ public class LayoutTests
     {
         IReadOnlyList<IReadOnlyList<PixelSize>> rows = [[new(40, 20), new(30, 30)], [new(10, 20)]];
 
-        var layout = JoinLayoutCalculator.Calculate(rows, new FitRule(mode, length), 2);
+        var fit = new FitRule(mode, length);
+        var layout = JoinLayoutCalculator.Calculate(rows, fit, 2);
 
         var shown = string.Join(" ", layout.Placements.Select(p => $"{p.X},{p.Y},{p.Width},{p.Height}"));
         Assert.Equal(expected, $"{layout.Width}x{layout.Height} {shown}");
         Assert.Equal([(0, 0), (0, 1), (1, 0)], layout.Placements.Select(p => (p.Row, p.Index)));
+        Assert.Equal(length != 0, fit.UsesLength);
     }
 
     [Fact]
