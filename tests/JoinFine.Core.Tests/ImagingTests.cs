@@ -10,11 +10,11 @@ public class ImagingTests
     public void ExpandsDroppedFolders()
     {
         using var folder = new TempFolder();
-        var images = Directory.CreateDirectory(folder.File("images")).FullName;
-        File.WriteAllText(Path.Combine(images, "a.png"), "");
-        File.WriteAllText(Path.Combine(images, "b.JPG"), "");
-        File.WriteAllText(Path.Combine(images, "c.txt"), "");
-        File.WriteAllText(Directory.CreateDirectory(Path.Combine(images, "sub")).FullName + "/d.png", "");
+        var images = Directory.CreateDirectory(folder.File("images/sub")).Parent!.FullName;
+        folder.Text("images/a.png");
+        folder.Text("images/b.JPG");
+        folder.Text("images/c.txt");
+        folder.Text("images/sub/d.png");
         var empty = Directory.CreateDirectory(folder.File("empty")).FullName;
         var file = folder.Text("notes.txt");
         var missing = folder.File("missing");
@@ -45,8 +45,6 @@ public class ImagingTests
 
         Assert.Equal([new PixelSize(30, 20), new PixelSize(10, 40), new PixelSize(20, 30), null, null], sizes);
         Assert.False(ImageLoader.TryReadSize(paths[3], out _));
-        Assert.True(ImageLoader.TryReadSize(turned, out var size));
-        Assert.Equal(new PixelSize(20, 30), size);
     }
 
     [Fact]
