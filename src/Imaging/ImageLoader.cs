@@ -64,7 +64,11 @@ public static class ImageLoader
     /// <summary>
     /// Pixel count of the thumbnail this size would give, for budgeting memory before reading.
     /// </summary>
-    public static long ThumbnailPixels(PixelSize size, int height) => HeldPixels.Of(size, FitHeight(size, height));
+    public static long ThumbnailPixels(PixelSize size, int height)
+    {
+        var thumbnail = FitHeight(size, height);
+        return (long)thumbnail.Width * thumbnail.Height;
+    }
 
     private static PixelSize FitHeight(PixelSize size, int height)
     {

@@ -58,7 +58,7 @@ public class ImagingTests
         Assert.Equal((100, 50), (thumbnail.Width, thumbnail.Height));
         Assert.Equal(thumbnail.Stride * thumbnail.Height, thumbnail.Pixels.Length);
         Assert.Equal([0, 0, 255, 255], thumbnail.Pixels[..4]);
-        Assert.Equal(400 * 200 + 100 * 50, ImageLoader.ThumbnailPixels(large, 50));
+        Assert.Equal(100 * 50, ImageLoader.ThumbnailPixels(large, 50));
         var small = ImageLoader.TryReadThumbnail(folder.Image("small.png", 40, 20), new PixelSize(40, 20), 50)!;
         Assert.Equal((40, 20), (small.Width, small.Height));
         Assert.Null(ImageLoader.TryReadThumbnail(folder.Text("c.png"), large, 50));
