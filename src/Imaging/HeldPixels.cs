@@ -25,5 +25,5 @@ public static class HeldPixels
     /// ceiling over them.
     /// </summary>
     public static bool CanHold(int heldCount, long heldPixels, long pixels) =>
-        heldCount == 0 || heldPixels + pixels <= 200_000_000L;
+        heldCount == 0 || heldPixels + pixels <= JoinConstants.Imaging.MaxHeldPixels;
 }

@@ -85,7 +85,7 @@ public static class ImageJoiner
             var target = new PixelSize(request.Placement.Width, request.Placement.Height);
             // Decoding at a reduced JPEG size with a 4x margin keeps enough detail for the final
             // resize while reading fewer pixels.
-            var image = ImageLoader.Read(request.Path, ImageLoader.ShrunkReadSettings(request.Source, target, 4));
+            var image = ImageLoader.Read(request.Path, ImageLoader.ShrunkReadSettings(request.Source, target, JoinConstants.Imaging.JoinJpegDecodeMargin));
             try
             {
                 // Aspect ratio is ignored so the image fills its placement exactly, even when

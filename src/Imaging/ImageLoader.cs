@@ -47,7 +47,7 @@ public static class ImageLoader
         {
             // Decodes at about 1.4 times the thumbnail size, since the thumbnail only needs to
             // look sharp, not match the full image.
-            var settings = ShrunkReadSettings(size, FitHeight(size, height), 1.4);
+            var settings = ShrunkReadSettings(size, FitHeight(size, height), JoinConstants.Imaging.ThumbnailJpegDecodeMargin);
             using var limit = MagickThreads.Working();
             using var image = Read(path, settings);
             // Greater means only larger images are shrunk; images shorter than the height keep
@@ -123,7 +123,7 @@ public static class ImageLoader
     {
         using var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
         // Files shorter than 64 KB are read whole; the buffer never exceeds the file length.
-        var bytes = new byte[(int)Math.Min(64 * 1024, stream.Length)];
+        var bytes = new byte[(int)Math.Min(JoinConstants.Imaging.JpegHeadBytes, stream.Length)];
         stream.ReadExactly(bytes);
         return bytes.AsSpan().StartsWith(JpegSignature) ? bytes : null;
     }
@@ -135,9 +135,9 @@ public static class ImageLoader
         // 1200, so 3/8 gives 1500 and is chosen.
         var wanted = Math.Min(target.Width, target.Height) * margin;
         // libjpeg can decode at a whole number of eighths of the full size, which is faster.
-        for (var fraction = 1; fraction < 8; fraction++)
+        for (var fraction = 1; fraction < JoinConstants.Imaging.JpegDecodeSteps; fraction++)
         {
-            var scaled = shorterSide * (double)fraction / 8;
+            var scaled = shorterSide * (double)fraction / JoinConstants.Imaging.JpegDecodeSteps;
             if (scaled >= wanted)
                 return JpegSize((int)Math.Ceiling(scaled));
         }
@@ -149,7 +149,7 @@ public static class ImageLoader
     private static MagickReadSettings JpegSize(int side)
     {
         var settings = new MagickReadSettings();
-        settings.SetDefine(MagickFormat.Jpeg, "size", $"{side}x{side}");
+        settings.SetDefine(MagickFormat.Jpeg, JoinConstants.Imaging.JpegSizeDefine, string.Format(JoinConstants.Imaging.JpegSizeFormat, side));
         return settings;
     }
 

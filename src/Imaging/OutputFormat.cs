@@ -91,7 +91,7 @@ public sealed class OutputFormat
 
         // The pixel count is taken as a long, so 50000 by 50000 gives 2.5 billion instead of
         // overflowing int, and fails the 200 million cap that holds for every format.
-        if ((long)layout.Width * layout.Height > 200_000_000L)
+        if ((long)layout.Width * layout.Height > JoinConstants.Layout.MaxPixels)
             return SizeCheck.TooManyPixels;
 
         // Only formats with a MaxSide are checked here, and the longer side decides, so 16384 by
@@ -143,23 +143,23 @@ public sealed class OutputFormat
     /// For PNG the quality setting picks the lossless compression level and filter
     /// in ImageMagick.
     /// </summary>
-    private static void UsePngCompression(MagickImage image) => image.Quality = 35;
+    private static void UsePngCompression(MagickImage image) => image.Quality = JoinConstants.Imaging.PngQuality;
 
     private static void UseJxlEffort(MagickImage image)
     {
         // Effort three keeps the encode quick.
-        image.Settings.SetDefine(MagickFormat.Jxl, "effort", 3);
+        image.Settings.SetDefine(MagickFormat.Jxl, JoinConstants.Imaging.JxlEffortDefine, JoinConstants.Imaging.JxlEffort);
     }
 
     private static void UseAvifSpeed(MagickImage image)
     {
         // Speed eight keeps the encode quick.
-        image.Settings.SetDefine(MagickFormat.Avif, "speed", 8);
+        image.Settings.SetDefine(MagickFormat.Avif, JoinConstants.Imaging.AvifSpeedDefine, JoinConstants.Imaging.AvifSpeed);
     }
 
     private static void UseWebPPartitionLimit(MagickImage image)
     {
-        image.Settings.SetDefine(MagickFormat.WebP, "partition-limit", 50);
+        image.Settings.SetDefine(MagickFormat.WebP, JoinConstants.Imaging.WebPPartitionLimitDefine, JoinConstants.Imaging.WebPPartitionLimit);
     }
 
     private static void UseLzw(MagickImage image)
@@ -176,11 +176,11 @@ public sealed class OutputFormat
     [
         new("PNG", [".png"], supportsAlpha: true, usesQuality: false, MagickFormat.Png, UsePngCompression),
 
-        new("JPEG", [".jpg", ".jpeg"], supportsAlpha: false, usesQuality: true, MagickFormat.Jpeg, maxSide: 65500),
+        new("JPEG", [".jpg", ".jpeg"], supportsAlpha: false, usesQuality: true, MagickFormat.Jpeg, maxSide: JoinConstants.Imaging.JpegMaxSide),
 
-        new("WebP", [".webp"], supportsAlpha: true, usesQuality: true, MagickFormat.WebP, UseWebPPartitionLimit, maxSide: 16383),
+        new("WebP", [".webp"], supportsAlpha: true, usesQuality: true, MagickFormat.WebP, UseWebPPartitionLimit, maxSide: JoinConstants.Imaging.WebPMaxSide),
 
-        new("AVIF", [".avif"], supportsAlpha: true, usesQuality: true, MagickFormat.Avif, UseAvifSpeed, maxSide: 65536),
+        new("AVIF", [".avif"], supportsAlpha: true, usesQuality: true, MagickFormat.Avif, UseAvifSpeed, maxSide: JoinConstants.Imaging.AvifMaxSide),
 
         new("JPEG XL", [".jxl"], supportsAlpha: true, usesQuality: true, MagickFormat.Jxl, UseJxlEffort),
 
@@ -194,7 +194,7 @@ public sealed class OutputFormat
             supportsAlpha: true,
             usesQuality: false,
             MagickFormat.Gif,
-            maxSide: 65535,
+            maxSide: JoinConstants.Imaging.GifMaxSide,
             watchesCancelWhileWriting: false),
     ];
 }

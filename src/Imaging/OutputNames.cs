@@ -18,9 +18,9 @@ public static class OutputNames
             return name;
 
         // Numbering starts at 2, so the second file of a name becomes "name (2)".
-        for (int number = 2; number <= 9999; number++)
+        for (int number = JoinConstants.Naming.FirstNumber; number <= JoinConstants.Naming.LastNumber; number++)
         {
-            string candidate = $"{name} ({number})";
+            string candidate = string.Format(JoinConstants.Naming.NumberedFormat, name, number);
 
             if (!IsTaken(directory, candidate))
                 return candidate;

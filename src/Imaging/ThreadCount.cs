@@ -21,16 +21,17 @@ public static class ThreadCount {
   public static IReadOnlyList<int> OptionsFor(int max) {
     // With 8 or fewer processors, every count from 1 to max is listed in order; a max of 0 lists
     // nothing.
-    if (max <= 8) {
+    if (max <= JoinConstants.Imaging.MaxThreadsListedAll) {
       var all = new List<int>();
-      all.AddRange(Enumerable.Range(1, max - 1 + 1));
+      all.AddRange(Enumerable.Range(JoinConstants.Imaging.MinThreads, max - JoinConstants.Imaging.MinThreads + 1));
       return all;
     }
 
     var spaced = new List<int>();
     // This doubles while under 4 and then steps by 4. A max of 12 yields 1, 2, 4 and 8 here, and
     // 12 is added below.
-    for (var threads = 1; threads < max; threads = threads < 4 ? threads * 2 : threads + 4) {
+    for (var threads = JoinConstants.Imaging.MinThreads; threads < max;
+         threads = threads < JoinConstants.Imaging.ThreadOptionStep ? threads * 2 : threads + JoinConstants.Imaging.ThreadOptionStep) {
       spaced.Add(threads);
     }
 
@@ -48,7 +49,7 @@ public static class ThreadCount {
   /// <summary>
   /// Holds a thread count between 1 and <see cref="Max"/>.
   /// </summary>
-  public static int Clamp(int threads) => Math.Clamp(threads, 1, Max);
+  public static int Clamp(int threads) => Math.Clamp(threads, JoinConstants.Imaging.MinThreads, Max);
 
   /// <summary>
   /// The highest listed count that doesn't go above <paramref name="threads"/>,

@@ -10,7 +10,7 @@ public static class Pixels
     /// Rounds halves away from zero, so 2.5 becomes 3 and -2.5 becomes -3, unlike the default
     /// banker's rounding that gives 2.
     /// </summary>
-    private static double Round(double value) => Math.Round(value, MidpointRounding.AwayFromZero);
+    private static double Round(double value) => Math.Round(value, JoinConstants.Layout.PixelRounding);
 
     public static int RoundToInt(double value) => (int)Round(value);
 }

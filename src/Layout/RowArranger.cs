@@ -15,7 +15,7 @@ public static class RowArranger
         ArgumentNullException.ThrowIfNull(items);
         // An empty list still needs perRow of at least 1, so Max keeps Wrap's check from throwing;
         // the result has no rows.
-        return Wrap(items, Math.Max(1, items.Count));
+        return Wrap(items, Math.Max(JoinConstants.Arrangement.MinPerRow, items.Count));
     }
 
     /// <summary>
@@ -32,7 +32,7 @@ public static class RowArranger
     public static IReadOnlyList<IReadOnlyList<T>> Wrap<T>(IReadOnlyList<T> items, int perRow)
     {
         ArgumentNullException.ThrowIfNull(items);
-        ArgumentOutOfRangeException.ThrowIfLessThan(perRow, 1);
+        ArgumentOutOfRangeException.ThrowIfLessThan(perRow, JoinConstants.Arrangement.MinPerRow);
 
         var rows = new List<IReadOnlyList<T>>();
         // Chunk gives full rows and a shorter last one: 5 items at 2 per row give rows of 2, 2 and
