@@ -21,23 +21,16 @@ public static class ImageJoiner
         // Holds the Magick thread limit for the whole join and blocks other limit changes until it
         // is disposed.
         using var work = MagickThreads.Working(limit);
-        var sizes = new List<IReadOnlyList<PixelSize>>();
         // Sizes keep the same row and index shape as the paths, so a placement's Row and Index
         // find both its path and its size.
-        sizes.AddRange(rows.Select(row =>
-        {
-            var row2 = new List<PixelSize>();
-            row2.AddRange(row.Select(path => ReadSize(path, cancellationToken)));
-            return (IReadOnlyList<PixelSize>)row2;
-        }));
+        var sizes = rows.Select(row => row.Select(path => ReadSize(path, cancellationToken)).ToList()).ToList();
         var layout = JoinLayoutCalculator.Calculate(sizes, fit, gap);
         // Rejects a layout the output format cannot hold before the canvas is allocated.
         var check = format.CheckSize(layout);
         if (check != SizeCheck.Ok)
             throw new JoinTooLargeException(check, format, layout);
-        var requests = new List<ImageRequest>();
-        requests.AddRange(layout.Placements.Select(placement => new ImageRequest(
-            rows[placement.Row][placement.Index], sizes[placement.Row][placement.Index], placement)));
+        var requests = layout.Placements.Select(placement => new ImageRequest(
+            rows[placement.Row][placement.Index], sizes[placement.Row][placement.Index], placement)).ToList();
         // Without a blank colour the canvas starts transparent, so any gaps stay see-through until
         // Save decides on alpha.
         using var canvas = CreateCanvas(layout, blankColor, outputPath);
@@ -54,7 +47,7 @@ public static class ImageJoiner
 
     private static MagickImage CreateCanvas(JoinLayout layout, Rgb? blankColor, string outputPath)
     {
-        var color = blankColor is { } c ? new MagickColor(c.R, c.G, c.B) : (IMagickColor<byte>)MagickColors.Transparent;
+        var color = blankColor is { } c ? new MagickColor(c.R, c.G, c.B) : MagickColors.Transparent;
         try
         {
             return new MagickImage(color, (uint)layout.Width, (uint)layout.Height);

@@ -22,9 +22,7 @@ public static class ThreadCount {
     // With 8 or fewer processors, every count from 1 to max is listed in order; a max of 0 lists
     // nothing.
     if (max <= JoinConstants.Imaging.MaxThreadsListedAll) {
-      var all = new List<int>();
-      all.AddRange(Enumerable.Range(JoinConstants.Imaging.MinThreads, max - JoinConstants.Imaging.MinThreads + 1));
-      return all;
+      return Enumerable.Range(JoinConstants.Imaging.MinThreads, max - JoinConstants.Imaging.MinThreads + 1).ToList();
     }
 
     var spaced = new List<int>();

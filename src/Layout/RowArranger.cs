@@ -34,11 +34,9 @@ public static class RowArranger
         ArgumentNullException.ThrowIfNull(items);
         ArgumentOutOfRangeException.ThrowIfLessThan(perRow, JoinConstants.Arrangement.MinPerRow);
 
-        var rows = new List<IReadOnlyList<T>>();
         // Chunk gives full rows and a shorter last one: 5 items at 2 per row give rows of 2, 2 and
         // 1.
-        rows.AddRange(items.Chunk(perRow));
-        return rows;
+        return new List<IReadOnlyList<T>>(items.Chunk(perRow));
     }
 
     /// <summary>
@@ -65,23 +63,7 @@ public static class RowArranger
         // Every row but the last is shared as is; only the last is rebuilt.
         arrangement.AddRange(rows.Take(rows.Count - 1));
 
-        var last = rows[^1];
-        var grown = new T[last.Count + items.Count];
-        var filled = 0;
-
-        foreach (var item in last)
-        {
-            grown[filled] = item;
-            filled++;
-        }
-
-        foreach (var item in items)
-        {
-            grown[filled] = item;
-            filled++;
-        }
-
-        arrangement.Add(grown);
+        arrangement.Add(rows[^1].Concat(items).ToArray());
         return arrangement;
     }
 
@@ -96,9 +78,7 @@ public static class RowArranger
         ArgumentNullException.ThrowIfNull(rows);
         ArgumentNullException.ThrowIfNull(removed);
 
-        var arrangement = new List<IReadOnlyList<T>>();
-        arrangement.AddRange(WithoutEmptyRows(rows.Select(row => Keep(row, removed))));
-        return arrangement;
+        return new List<IReadOnlyList<T>>(WithoutEmptyRows(rows.Select(row => Keep(row, removed))));
     }
 
     private static List<T> Keep<T>(IReadOnlyList<T> row, IReadOnlySet<T> taken) =>
@@ -178,10 +158,8 @@ public static class RowArranger
             arrangement.Add(taken);
         }
 
-        var settled = new List<IReadOnlyList<T>>();
         // Rows emptied by taking out moved items are dropped only after insertion, so target.Row
         // still refers to the row before the move.
-        settled.AddRange(WithoutEmptyRows(arrangement));
-        return settled;
+        return new List<IReadOnlyList<T>>(WithoutEmptyRows(arrangement));
     }
 }
