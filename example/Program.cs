@@ -24,6 +24,11 @@ for (var at = 0; at < sizes.Length; at++)
     else
         readable.Add(dropped.Paths[at]);
 }
+if (readable.Count == 0)
+{
+    Console.Error.WriteLine("no image to join");
+    return 1;
+}
 
 var rows = RowArranger.Wrap(readable, perRow);
 var output = Path.GetFullPath(args[0]);
